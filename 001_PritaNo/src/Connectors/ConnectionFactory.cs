@@ -1,0 +1,6 @@
+namespace PritaNo.Connectors {
+    public interface ConnectionFactory {
+        Connection GetConnection(string port, int baudRate);
+        string[] GetPortNames();
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using PritaNoService.Util;
+
+namespace PritaNoService.ButtonConfigurations
+{
+    /// <summary>
+    /// Toggles mute on every audio session matching any listed program.
+    /// </summary>
+    public class MutePrograms : ButtonConfiguration
+    {
+        public override string effectType { get; set; } = "MutePrograms";
+        public override string displayName { get; set; } = "Mute Program(s)";
+
+        private ProgramEntry[] _programs;
+        public ProgramEntry[] programs
+        {
+            get
+            {
+                return _programs;
+            }
+            set
+            {
+                _programs = value;
+            }
+        }
+        public override void HandleButtonDown(string deviceId)
+        {
+            List<bool> values = new List<bool>();
+
+            // Store each CURRENT state of muting. If user selects two or more programs, and mutes all the programs, 
+            // the second program's state will try to toggle to the same state as the previous mute state
+            foreach (var device in integrations.AudioManager.AudioSessions)
+            {
+                values.Add(device.IsMuted);
+            }
+
+            // Each matching session flips from the state captured above, so a session matched by
+            // two entries ends muted once rather than flipping back.
+            foreach (ProgramEntry program in programs)
+            {
+                int counter = 0;
+
+                foreach (var device in integrations.AudioManager.AudioSessions)
+                {
+                    // Counter stays aligned with values only while AudioSessions returns the same
+                    // sessions in the same order as the first pass.
+                    if (device.FilePath.Contains(program.installLocation) || device.Name.Equals(program.displayName))
+                    {
+                        device.IsMuted = !values[counter];
+                    }
+
+                    counter++;
+                }
+            } 
+        }
+        public override void HandleButtonUp(string deviceId)
+        {
+
+        }
+    }
+}

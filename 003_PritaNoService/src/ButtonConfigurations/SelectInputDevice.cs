@@ -1,0 +1,43 @@
+using PritaNoService.Util;
+namespace PritaNoService.ButtonConfigurations
+{
+    /// <summary>
+    /// Makes the chosen input device the default for deviceType; does nothing if the device is not
+    /// present now.
+    /// </summary>
+    class SelectInputDevice : ButtonConfiguration
+    {
+        public override string effectType { get; set; } = "SelectInputDevice";
+        public override string displayName { get; set; } = "Select Input Device";
+
+        private PritaNoService.Util.AudioDeviceSummary _audioDevice;
+        public AudioDeviceSummary audioDevice
+        {
+            get
+            {
+                return _audioDevice;
+            }
+            set
+            {
+                _audioDevice = value;
+            }
+        }
+        public AudioDeviceType deviceType;
+
+        public override void HandleButtonDown(string deviceId)
+        {
+            if (audioDevice != null && audioDevice.deviceId != null)
+            {
+                PritaNoService.Util.VolumeUtils.IAudioDevice device = integrations.AudioManager.GetByDeviceSummary(integrations.AudioManager.InputDevices, audioDevice);
+                if (device != null)
+                {
+                    integrations.AudioManager.SetDefaultAudioDevice(device.Id, deviceType);
+                    integrations.AudioManager.MaybeUpdateAndSaveDeviceSummary(audioDevice, device, integrations.Communicator);
+                }
+            }
+        }
+        public override void HandleButtonUp(string deviceId)
+        {
+        }
+    }
+}
