@@ -2,7 +2,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Management;
 using PritaNoService.Util;
-using static PritaNoService.Util.VolumeUtils;
+using PritaNoService.Util.VolumeUtils;
+using VolumeUtils = PritaNoService.Util.VolumeUtils;
 using JsonSubTypes;
 using Color = PritaNo.Color;
 
