@@ -22,10 +22,15 @@ namespace PritaNo.Tests
             box = factory.Plug("COM3", "BOX-1");
         }
 
-        public void Dispose() => Console.SetOut(stdout);
+        public void Dispose()
+        {
+            ui?.Dispose();
+            Console.SetOut(stdout);
+        }
 
         private Program Start()
         {
+            ui?.Dispose();
             ui = new UiChannel();
             return new Program(new UICommunicatorImpl(), factory, configPath);
         }

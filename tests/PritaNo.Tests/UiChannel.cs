@@ -20,8 +20,20 @@ namespace PritaNo.Tests
 
         public UiChannel()
         {
-            Console.SetIn(new Reader(input));
+            Console.SetIn(new Reader(input, ended));
             Console.SetOut(this);
+        }
+
+        private readonly System.Threading.ManualResetEventSlim ended = new System.Threading.ManualResetEventSlim();
+
+        /// <summary>
+        /// Ends the input and waits for the service's reading loop to see that, so the loop does
+        /// not go on to read the next test's input.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            input.CompleteAdding();
+            ended.Wait(2000);
         }
 
         public void Send(string json) => input.Add(json.Replace('\'', '"'));
@@ -66,8 +78,18 @@ namespace PritaNo.Tests
         private class Reader : TextReader
         {
             private readonly BlockingCollection<string> lines;
-            public Reader(BlockingCollection<string> lines) { this.lines = lines; }
-            public override string ReadLine() => lines.Take();
+            private readonly System.Threading.ManualResetEventSlim ended;
+            public Reader(BlockingCollection<string> lines, System.Threading.ManualResetEventSlim ended) { this.lines = lines; this.ended = ended; }
+
+            public override string ReadLine()
+            {
+                if (lines.TryTake(out string line, -1))
+                {
+                    return line;
+                }
+                ended.Set();
+                return null;
+            }
         }
     }
 }

@@ -2,6 +2,8 @@ using System;
 using JsonSubTypes;
 using Newtonsoft.Json;
 using PritaNoService.KnobConfigurations.OBSStudio;
+using PritaNoService.KnobConfigurations.Streamlabs;
+using PritaNoService.KnobConfigurations.VoiceMeeter;
 using PritaNoService.Util;
 
 namespace PritaNoService.KnobConfigurations
@@ -12,6 +14,12 @@ namespace PritaNoService.KnobConfigurations
     [JsonSubtypes.KnownSubType(typeof(EmptyKnobConfiguration), "None")]
     [JsonSubtypes.KnownSubType(typeof(ActiveWindow), "ActiveWindow")]
     [JsonSubtypes.KnownSubType(typeof(OBSStudioSourceGain), "OBS:SourceGain")]
+    [JsonSubtypes.KnownSubType(typeof(OBSStudio28SourceGain), "OBS28:SourceGain")]
+    [JsonSubtypes.KnownSubType(typeof(VoiceMeeterStripGain), "VM:StripGain")]
+    [JsonSubtypes.KnownSubType(typeof(VoiceMeeterBusGain), "VM:BusGain")]
+    [JsonSubtypes.KnownSubType(typeof(StreamlabsSourceGain), "Slobs:SourceGain")]
+    [JsonSubtypes.KnownSubType(typeof(DeviceVolume), "DeviceVolume")]
+    [JsonSubtypes.KnownSubType(typeof(PluginKnobAction), "Plugin")]
     public abstract class KnobConfiguration
     {
         public abstract string effectType { get; set; }
