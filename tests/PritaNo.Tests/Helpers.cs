@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -53,6 +54,54 @@ namespace PritaNo.Tests
         public void SwitchToScene(string sceneId) => Add("SwitchToScene " + sceneId);
     }
 
+    /// <summary>
+    /// A stand-in program started for a test, its stderr lines collected.
+    /// </summary>
+    class StandIn : IDisposable
+    {
+        public readonly Process Process;
+        private readonly List<string> lines = new List<string>();
+
+        public StandIn(string program, string arguments, Dictionary<string, string> environment = null)
+        {
+            var start = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardInput = true, RedirectStandardOutput = true };
+            foreach (var variable in environment ?? new Dictionary<string, string>())
+            {
+                start.EnvironmentVariables[variable.Key] = variable.Value;
+            }
+            Process = Process.Start(start);
+            Process.ErrorDataReceived += (sender, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
+            Process.OutputDataReceived += (sender, e) => { if (e.Data != null) lock (lines) lines.Add("stdout " + e.Data); };
+            Process.BeginErrorReadLine();
+            Process.BeginOutputReadLine();
+        }
+
+        public string[] Lines
+        {
+            get { lock (lines) return lines.ToArray(); }
+        }
+
+        /// <summary>
+        /// Waits for a line that contains the text, after those already matched by the caller.
+        /// </summary>
+        public string WaitFor(string text, int after = 0)
+        {
+            string found = null;
+            Fixtures.WaitFor(() => (found = Lines.Skip(after).FirstOrDefault(line => line.Contains(text))) != null, 10000);
+            return found ?? throw new Exception("No line with " + text + " in:\n" + string.Join("\n", Lines));
+        }
+
+        public void Send(string line) => Process.StandardInput.WriteLine(line);
+
+        public void Dispose()
+        {
+            if (!Process.HasExited)
+            {
+                Process.Kill();
+            }
+        }
+    }
+
     class FakeIntegrations : IIntegrations
     {
         public readonly List<string> Calls = new List<string>();
@@ -78,6 +127,8 @@ namespace PritaNo.Tests
 
     static class Fixtures
     {
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
+
         public const string NoButton = "{'effectType':'None'}";
         public const string NoKnob = "{'effectType':'None'}";
         public const string GreenLight = "{'effectType':'SingleColor','colors':[{'r':0,'g':255,'b':0}]}";

@@ -60,14 +60,25 @@ namespace PritaNoService.Util
             config = next;
         }
 
+        /// <summary>
+        /// An integration that fails to start is logged and stays off.
+        /// </summary>
         private static T Switch<T>(T current, bool? enabled, Func<T> create) where T : class, IDisposable
         {
-            if (enabled == true)
+            if (enabled != true)
+            {
+                current?.Dispose();
+                return null;
+            }
+            try
             {
                 return current ?? create();
             }
-            current?.Dispose();
-            return null;
+            catch (Exception e)
+            {
+                PritaNo.Logger.Write(typeof(T).Name + " could not start: " + e);
+                return null;
+            }
         }
 
         /// <summary>

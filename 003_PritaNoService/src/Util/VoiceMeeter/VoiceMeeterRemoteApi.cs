@@ -6,7 +6,7 @@ namespace PritaNoService.Util.VoiceMeeter
 {
     internal static class Kernel32
     {
-        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
+        [DllImport("kernel32.dll")]
         public static extern IntPtr LoadLibrary(string dllToLoad);
 
         [DllImport("kernel32.dll")]
