@@ -68,6 +68,30 @@ namespace PritaNo.Tests
         }
 
         [Fact]
+        public void ColorPreviewShowsOneColourOnEveryLight()
+        {
+            Start();
+            ui.Send("{'type':'color-preview','body':{'color':{'r':0,'g':100,'b':0}}}");
+
+            Assert.Equal(100, LitGreen());
+        }
+
+        [Fact]
+        public void AudioDevicesAndSessionsAreListedForTheUi()
+        {
+            Fixtures.Audio();
+            Start();
+
+            ui.Send("{'type':'input-devices','body':{}}");
+            ui.Send("{'type':'output-devices','body':{}}");
+            ui.Send("{'type':'audio-sessions','body':{}}");
+
+            Assert.Equal(new[] { "Microphone", "Line In" }, ui.Next("input-devices")["body"]["deviceList"].Select(d => (string)d["name"]));
+            Assert.Equal(new[] { "out1", "out2" }, ui.Next("output-devices")["body"]["deviceList"].Select(d => (string)d["deviceId"]));
+            Assert.Equal("Test Program", (string)ui.Next("audio-sessions")["body"]["programs"].Single()["displayName"]);
+        }
+
+        [Fact]
         public void DevicesProfilesAndSwitchProfileChooseWhatABoxRuns()
         {
             Start();
