@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -131,14 +132,20 @@ namespace PritaNo.Tests
         {
             ISlobsRequest request = SlobsRequestBuilder.NewRequest().SetMethod("getSource").SetResource("AudioService").AddArgs("src1").SetRequestId("7").BuildRequest();
             var collections = JsonConvert.DeserializeObject<SceneCollectionResponse>(
-                "{\"jsonrpc\":\"2.0\",\"id\":\"1\",\"result\":[{\"id\":\"c1\",\"name\":\"Main\",\"scenes\":[{\"id\":\"s1\",\"name\":\"Live\",\"nodes\":[{\"id\":\"n1\",\"sourceId\":\"src1\"}]}],\"sources\":[{\"id\":\"src1\",\"name\":\"Mic\"}]}]}");
+                "{\"jsonrpc\":\"2.0\",\"result\":{\"_type\":\"EVENT\",\"emitter\":\"PROMISE\",\"resourceId\":\"r1\",\"isRejected\":false,\"data\":["
+                + "{\"id\":\"c1\",\"name\":\"Main\",\"scenes\":[{\"id\":\"s1\",\"name\":\"Live\",\"sceneItems\":[{\"sceneItemId\":\"i1\",\"sourceId\":\"src1\"}]}],"
+                + "\"sources\":[{\"sourceId\":\"src1\",\"name\":\"Mic\",\"type\":\"wasapi_input_capture\",\"channel\":3}]},"
+                + "{\"id\":\"c2\",\"name\":\"Other\",\"scenes\":[],\"sources\":[]}]}}");
             var source = JsonConvert.DeserializeObject<AudioSourceResponse>("{\"result\":{\"resourceId\":\"AudioSource[\\\"src1\\\"]\",\"muted\":true}}");
             var status = JsonConvert.DeserializeObject<StreamingStatusResponse>("{\"result\":{\"streamingStatus\":\"live\",\"recordingStatus\":\"offline\"}}");
 
             Assert.Equal("{\"id\":\"7\",\"jsonrpc\":\"2.0\",\"method\":\"getSource\",\"params\":{\"args\":[\"src1\"],\"resource\":\"AudioService\"}}", request.ToJson());
+            Assert.Equal(new[] { "Main", "Other" }, collections.Result.Collections.Select(c => c.name));
             Assert.Equal("Live", collections.Result.Collections[0].scenes[0].name);
-            Assert.Equal("src1", collections.Result.Collections[0].scenes[0].nodes[0].sourceId);
-            Assert.Equal("Mic", collections.Result.Collections[0].sources[0].name);
+            Assert.Equal("i1", collections.Result.Collections[0].scenes[0].sceneItems[0].sceneItemId);
+            Assert.Equal("src1", collections.Result.Collections[0].scenes[0].sceneItems[0].sourceId);
+            SlobsSource mic = collections.Result.Collections[0].sources[0];
+            Assert.Equal(new object[] { "src1", "Mic", "wasapi_input_capture", 3 }, new object[] { mic.sourceId, mic.name, mic.type, mic.channel });
             Assert.Equal("AudioSource[\"src1\"]", source.Result.ResourceId);
             Assert.True(source.Result.Muted);
             Assert.Equal("live", status.Result.StreamingStatus);

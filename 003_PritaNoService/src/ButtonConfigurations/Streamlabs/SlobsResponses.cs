@@ -5,7 +5,7 @@ namespace PritaNoService.ButtonConfigurations.Streamlabs
 {
     /// <summary>
     /// One scene collection as fetchSceneCollectionsSchema describes it: its scenes, each with the
-    /// nodes that place its sources, and the sources themselves.
+    /// items that place its sources, and the sources themselves.
     /// </summary>
     public class SceneCollection
     {
@@ -19,19 +19,21 @@ namespace PritaNoService.ButtonConfigurations.Streamlabs
     {
         public string id;
         public string name;
-        public List<SlobsSceneNode> nodes;
+        public List<SlobsSceneItem> sceneItems;
     }
 
-    public class SlobsSceneNode
+    public class SlobsSceneItem
     {
-        public string id;
+        public string sceneItemId;
         public string sourceId;
     }
 
     public class SlobsSource
     {
-        public string id;
+        public string sourceId;
         public string name;
+        public string type;
+        public int? channel;
     }
 
     public class SceneCollectionResponse
@@ -41,11 +43,13 @@ namespace PritaNoService.ButtonConfigurations.Streamlabs
     }
 
     /// <summary>
-    /// On the wire the result is the array of collections itself.
+    /// fetchSceneCollectionsSchema returns a promise, so the result is the promise's event, whose
+    /// data is the array of collections.
     /// </summary>
-    public class SceneCollectionResult : List<SceneCollection>
+    public class SceneCollectionResult
     {
-        public List<SceneCollection> Collections => this;
+        [JsonProperty("data")]
+        public List<SceneCollection> Collections { get; set; }
     }
 
     public class AudioSourceResponse
