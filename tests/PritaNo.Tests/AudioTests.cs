@@ -42,8 +42,13 @@ namespace PritaNo.Tests
             Assert.True(audio.DefaultInputDevices.multimedia.IsMuted);
             Assert.True(audio.GetById(audio.OutputDevices, "out2").IsMuted);
 
-            Press("{'effectType':'MuteDevice','deviceType':'Input','audioDevice':{'name':'Default','deviceId':'Default'}}");
+            var defaultMute = Fixtures.Instance(integrations, button: "{'effectType':'MuteDevice','deviceType':'Input','audioDevice':{'name':'Default','deviceId':'Default'}}");
+            defaultMute.Press();
             Assert.False(audio.DefaultInputDevices.multimedia.IsMuted);
+
+            audio.SetDefaultAudioDevice("in2", AudioDeviceType.MediaAndCommunications);
+            defaultMute.Press();
+            Assert.Equal(new[] { false, true }, audio.InputDevices.Select(d => d.IsMuted));
         }
 
         [Fact]

@@ -51,9 +51,12 @@ namespace PritaNoService.ButtonConfigurations
                     if (device != null)
                     {
                         device.IsMuted = !device.IsMuted;
-                        // Lets the stored summary be refreshed from the live device after the
-                        // toggle.
-                        integrations.AudioManager.MaybeUpdateAndSaveDeviceSummary(audioDevice, device, integrations.Communicator);
+                        // Only a device matched by its own id or name refreshes the stored
+                        // summary; a "Default" summary stays "Default".
+                        if (!audioDevice.deviceId.Equals("Default"))
+                        {
+                            integrations.AudioManager.MaybeUpdateAndSaveDeviceSummary(audioDevice, device, integrations.Communicator);
+                        }
                     }
                 }
                 else
@@ -66,7 +69,10 @@ namespace PritaNoService.ButtonConfigurations
                     if (device != null)
                     {
                         device.IsMuted = !device.IsMuted;
-                        integrations.AudioManager.MaybeUpdateAndSaveDeviceSummary(audioDevice, device, integrations.Communicator);
+                        if (!audioDevice.deviceId.Equals("Default"))
+                        {
+                            integrations.AudioManager.MaybeUpdateAndSaveDeviceSummary(audioDevice, device, integrations.Communicator);
+                        }
                     }
                 }
             }
