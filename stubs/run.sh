@@ -43,6 +43,7 @@ rm -f box.in service.in
 mkfifo box.in service.in
 pids=("$player")
 cleanup() {
+  trap '' PIPE
   echo unplug >&3 2> /dev/null || true
   sleep 0.5
   kill "${pids[@]}" 2> /dev/null || true
