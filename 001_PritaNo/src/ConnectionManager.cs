@@ -51,7 +51,10 @@ namespace PritaNo
 
         private List<PritaNoBox> Boxes()
         {
-            lock (boxes) return boxes.Values.ToList();
+            lock (boxes)
+            {
+                return boxes.Values.ToList();
+            }
         }
 
         private void Add(PritaNoBox box)
@@ -60,7 +63,10 @@ namespace PritaNo
             box.AddKnobAdjustmentCallback((knob, value) => KnobTurned?.Invoke(this, new KnobTurnedArgs(id, knob, ToPercent(value))));
             box.AddButtonPressCallback(button => ButtonDown?.Invoke(this, new ButtonPressedArgs(id, button)));
             box.AddButtonUpCallback(button => ButtonUp?.Invoke(this, new ButtonPressedArgs(id, button)));
-            lock (boxes) boxes[id] = box;
+            lock (boxes)
+            {
+                boxes[id] = box;
+            }
             Logger.Write("Box " + id + " connected on " + box.GetPort());
             DeviceConnected?.Invoke(this, id);
         }
@@ -68,27 +74,45 @@ namespace PritaNo
         private void Remove(PritaNoBox box)
         {
             string id = box.GetDeviceId();
-            lock (boxes) boxes.Remove(id);
+            lock (boxes)
+            {
+                boxes.Remove(id);
+            }
             box.Disconnect();
             Logger.Write("Box " + id + " disconnected from " + box.GetPort());
             DeviceDisconnected?.Invoke(this, id);
         }
 
-        private static float ToPercent(float boxValue) => boxValue * 360f / 240f * 100f;
+        private static float ToPercent(float boxValue)
+        {
+            return boxValue * 360f / 240f * 100f;
+        }
 
         private PritaNoBox Box(string deviceId)
         {
-            lock (boxes) return boxes.TryGetValue(deviceId, out PritaNoBox box) ? box : null;
+            lock (boxes)
+            {
+                return boxes.TryGetValue(deviceId, out PritaNoBox box) ? box : null;
+            }
         }
 
         public IList<string> GetAllConnectedIds()
         {
-            lock (boxes) return boxes.Keys.ToList();
+            lock (boxes)
+            {
+                return boxes.Keys.ToList();
+            }
         }
 
-        public bool IsDeviceConnected(string deviceId) => Box(deviceId)?.IsConnected() ?? false;
+        public bool IsDeviceConnected(string deviceId)
+        {
+            return Box(deviceId)?.IsConnected() ?? false;
+        }
 
-        public void SetLightColors(string deviceId, Color[,] knobColors) => Box(deviceId)?.SetLightColors(knobColors);
+        public void SetLightColors(string deviceId, Color[,] knobColors)
+        {
+            Box(deviceId)?.SetLightColors(knobColors);
+        }
 
         public float GetKnobValue(string deviceId, int knobIndex)
         {

@@ -36,10 +36,25 @@ namespace PritaNo
             this.connectionFactory = connectionFactory;
         }
 
-        public bool IsConnected() => deviceId != null && connection != null && connection.IsOpen();
-        public string GetDeviceId() => deviceId;
-        public string GetPort() => port;
-        public float GetKnobValue(int knobNumber) => knobValues[knobNumber];
+        public bool IsConnected()
+        {
+            return deviceId != null && connection != null && connection.IsOpen();
+        }
+
+        public string GetDeviceId()
+        {
+            return deviceId;
+        }
+
+        public string GetPort()
+        {
+            return port;
+        }
+
+        public float GetKnobValue(int knobNumber)
+        {
+            return knobValues[knobNumber];
+        }
 
         /// <summary>
         /// Opens the port and asks for the box's id every 500 ms until it answers, for 3 s at most.
@@ -118,14 +133,40 @@ namespace PritaNo
             }
         }
 
-        private static byte Channel(int value) => (byte)Math.Max(0, Math.Min(value, 255));
+        private static byte Channel(int value)
+        {
+            return (byte)Math.Max(0, Math.Min(value, 255));
+        }
 
-        public void AddKnobAdjustmentCallback(Action<int, float> callback) => knobCallbacks.Add(callback);
-        public void RemoveKnobAdjustmentCallback(Action<int, float> callback) => knobCallbacks.Remove(callback);
-        public void AddButtonPressCallback(Action<int> callback) => buttonDownCallbacks.Add(callback);
-        public void RemoveButtonPressCallback(Action<int> callback) => buttonDownCallbacks.Remove(callback);
-        public void AddButtonUpCallback(Action<int> callback) => buttonUpCallbacks.Add(callback);
-        public void RemoveButtonUpCallback(Action<int> callback) => buttonUpCallbacks.Remove(callback);
+        public void AddKnobAdjustmentCallback(Action<int, float> callback)
+        {
+            knobCallbacks.Add(callback);
+        }
+
+        public void RemoveKnobAdjustmentCallback(Action<int, float> callback)
+        {
+            knobCallbacks.Remove(callback);
+        }
+
+        public void AddButtonPressCallback(Action<int> callback)
+        {
+            buttonDownCallbacks.Add(callback);
+        }
+
+        public void RemoveButtonPressCallback(Action<int> callback)
+        {
+            buttonDownCallbacks.Remove(callback);
+        }
+
+        public void AddButtonUpCallback(Action<int> callback)
+        {
+            buttonUpCallbacks.Add(callback);
+        }
+
+        public void RemoveButtonUpCallback(Action<int> callback)
+        {
+            buttonUpCallbacks.Remove(callback);
+        }
 
         /// <summary>
         /// Takes every whole frame off the connection's buffer; bytes before a frame start are

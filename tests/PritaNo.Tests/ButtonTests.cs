@@ -32,14 +32,18 @@ namespace PritaNo.Tests
         }
 
         [Theory]
-        [InlineData("{'effectType':'VM:MuteStrip','vmIndex':2}")]
-        [InlineData("{'effectType':'OBS:SwitchScene','scene':'Live'}")]
-        [InlineData("{'effectType':'OBS28:ToggleRecording'}")]
-        [InlineData("{'effectType':'Slobs:SwitchScene','slobsScene':{'id':'sc1','name':'Live'}}")]
-        public void PressIsANoOpWhileItsIntegrationIsOff(string button)
+        [InlineData("{'effectType':'VM:MuteStrip','vmIndex':2}", nameof(FakeIntegrations.VoiceMeeter))]
+        [InlineData("{'effectType':'OBS:SwitchScene','scene':'Live'}", nameof(FakeIntegrations.OBSStudio))]
+        [InlineData("{'effectType':'OBS28:ToggleRecording'}", nameof(FakeIntegrations.OBSStudio28))]
+        [InlineData("{'effectType':'Slobs:SwitchScene','slobsScene':{'id':'sc1','name':'Live'}}", nameof(FakeIntegrations.Streamlabs))]
+        public void PressIsANoOpWhileItsIntegrationIsOff(string button, string integration)
         {
-            var integrations = new FakeIntegrations { VoiceMeeter = null, OBSStudio = null, OBSStudio28 = null, Streamlabs = null };
+            var integrations = new FakeIntegrations();
+            typeof(FakeIntegrations).GetProperty(integration).SetValue(integrations, null);
+
             Fixtures.Instance(integrations, button: button).Press();
+
+            Assert.Empty(integrations.Calls);
         }
 
         [Fact]
