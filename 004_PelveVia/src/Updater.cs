@@ -17,9 +17,10 @@ namespace PelveVia
 
         public static async Task DownloadUpdate(string versionNumber, string targetPath)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
 
-            var response =  await client.GetAsync($"https://downloads.example/PritaNoUpdate{Uri.EscapeDataString(versionNumber)}.zip");
+            using var response =  await client.GetAsync($"https://downloads.example/PritaNoUpdate{Uri.EscapeDataString(versionNumber)}.zip");
+            response.EnsureSuccessStatusCode();
 
             using (var stream = await response.Content.ReadAsStreamAsync())
             {
@@ -232,6 +233,9 @@ namespace PelveVia
                 {
                     try
                     {
+                        // An OLD copy left by an earlier update is removed first, or the move
+                        // fails.
+                        File.Delete(newValue + "OLD");
                         File.Move(newValue, newValue + "OLD");
                         fi.CopyTo(newValue, true);
                     }

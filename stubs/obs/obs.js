@@ -4,6 +4,7 @@
 // and over obs-websocket protocol 5 on another. Every change is printed on stderr.
 //
 // Usage: node obs.js [OLD_PORT] [V5_PORT] [PASSWORD]   (defaults 4444, 4455, no password)
+// A line "source NAME" on stdin adds an audio source, as adding one in OBS would.
 const crypto = require('crypto');
 const { WebSocketServer } = require('ws');
 
@@ -141,6 +142,14 @@ v5Server.on('connection', (socket) => {
     }
     send(7, { requestType: d.requestType, requestId: d.requestId, requestStatus: status, responseData });
   });
+});
+
+require('readline').createInterface({ input: process.stdin }).on('line', (line) => {
+  const [command, name] = line.split(' ');
+  if (command !== 'source' || !name) return;
+  state.sources[name] = { muted: false, volume: 1 };
+  say(`source ${name} created`);
+  oldServer.clients.forEach((client) => client.send(JSON.stringify({ 'update-type': 'SourceCreated', sourceName: name, sourceType: 'input' })));
 });
 
 say(`old protocol on 127.0.0.1:${oldPort}, protocol 5 on 127.0.0.1:${v5Port}`);

@@ -67,6 +67,10 @@ namespace PritaNo.Tests
         [Fact]
         public void MuteProgramsTogglesTheMatchingSessions()
         {
+            Press("{'effectType':'MutePrograms'}");
+            Press("{'effectType':'MutePrograms','programs':[{'displayName':'Closed','installLocation':''},{'displayName':'Closed'}]}");
+            Assert.False(audio.AudioSessions[0].IsMuted);
+
             Press("{'effectType':'MutePrograms','programs':[{'displayName':'Test Program','installLocation':'C:\\\\none'}]}");
 
             Assert.True(Fixtures.WaitFor(() => audio.AudioSessions[0].IsMuted));

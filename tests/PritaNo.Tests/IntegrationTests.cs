@@ -67,6 +67,53 @@ namespace PritaNo.Tests
         }
 
         [Fact]
+        public void ObsOldProtocolTakesANewPortAndPasswordAndPushesItsLists()
+        {
+            int port = FreePort();
+            TextWriter stdout = Console.Out;
+            using (StandIn obs = Obs(port, FreePort(), "secret"))
+            using (var ui = new UiChannel())
+            {
+                try
+                {
+                    var integration = new OBSStudioIntegration(new UICommunicatorImpl(), FreePort().ToString(), "wrong");
+                    integration.SetPort(port.ToString());
+                    integration.SetPassword("secret");
+
+                    Assert.True(Fixtures.WaitFor(() => !integration.IsSourceMuted("Mic"), 10000));
+                    Assert.NotNull(ui.Next("get-obs-sources", m => m["body"]["sources"].Count() == 2));
+                    obs.Send("source Camera");
+                    Assert.NotNull(ui.Next("get-obs-sources", m => m["body"]["sources"].Any(name => (string)name == "Camera")));
+                    integration.Dispose();
+                }
+                finally
+                {
+                    Console.SetOut(stdout);
+                }
+            }
+        }
+
+        [Fact]
+        public void ObsOldProtocolRequestsEndWithTheirReplyOrWithTheConnection()
+        {
+            int port = FreePort();
+            using (StandIn obs = Obs(port, FreePort(), ""))
+            {
+                var connection = new OBSConnection("ws://127.0.0.1:" + port, "", TimeSpan.FromSeconds(5));
+                var requests = (System.Collections.IDictionary)typeof(OBSConnection).GetField("requests", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(connection);
+                Assert.True(Fixtures.WaitFor(() => connection.sources.Count == 2 && connection.scenes.Count == 3, 10000));
+                Assert.True(Fixtures.WaitFor(() => requests.Count == 0));
+
+                System.Diagnostics.Process.Start("kill", "-STOP " + obs.Process.Id).WaitForExit();
+                var mute = connection.SetSourceMute("Mic", true);
+                obs.Process.Kill();
+
+                Assert.True(Fixtures.WaitFor(() => mute.IsCanceled, 10000));
+                connection.Dispose();
+            }
+        }
+
+        [Fact]
         public void Obs28AuthenticatesAndDrivesScenesSourcesAndOutputs()
         {
             int port = FreePort();

@@ -45,6 +45,7 @@ namespace PritaNo.Tests
         [Fact]
         public void AddedPluginIsListedAndRemoved()
         {
+            Directory.Delete(pluginsFolder);
             AddExample();
             ui.Send("{'type':'get-installed-plugins','body':{}}");
             var plugin = ui.Next("get-installed-plugins")["body"]["plugins"].Single();

@@ -104,6 +104,27 @@ namespace PritaNo.Tests
         }
 
         [Fact]
+        public void ProfilesThatLeaveOutTheConnectedBoxAreStillSaved()
+        {
+            Start();
+            ui.Send("{'type':'set-devices-profiles','body':{'devices':[],'profiles':[" + Json(Fixtures.Profile("Green")) + "]}}");
+
+            Assert.True(Fixtures.WaitFor(() => File.Exists(configPath) && File.ReadAllText(configPath).Contains("Green") && !File.ReadAllText(configPath).Contains("BOX-1")));
+            Assert.Equal(255, LitGreen());
+        }
+
+        [Fact]
+        public void LinesThatFailLeaveTheUiChannelOpen()
+        {
+            Start();
+            ui.Send("not json");
+            ui.Send("");
+            ui.Send("{'type':'set-devices-profiles','body':{}}");
+
+            Assert.NotNull(ui.Request("get-settings", "{}"));
+        }
+
+        [Fact]
         public void ConfigWrittenByOneStartIsReadByTheNext()
         {
             Start();

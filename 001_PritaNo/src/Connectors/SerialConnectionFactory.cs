@@ -83,13 +83,19 @@ namespace PritaNo.Connectors {
         /// Duplicate handlers are kept and each is called once per registration.
         /// </summary>
         public void AddPortListener(Action handler) {
-            portChangeHandlers.Add(handler);
+            lock (portChangeHandlers) {
+                portChangeHandlers.Add(handler);
+            }
         }
         
         private void NotifyPortListeners() {
-            // The handler list is not locked, so adding a listener while an event is being
-            // delivered can throw during enumeration.
-            foreach (Action handler in portChangeHandlers) {
+            // The handlers are called from a copy of the list, so a listener added meanwhile waits
+            // for the next event.
+            Action[] handlers;
+            lock (portChangeHandlers) {
+                handlers = portChangeHandlers.ToArray();
+            }
+            foreach (Action handler in handlers) {
                 handler.Invoke();
             }
         }

@@ -38,17 +38,29 @@ namespace PritaNoService.ButtonConfigurations
                         Process[] runningProcess = Process.GetProcessesByName(lookup[lookup.Length - 2]);
 
                         // It doesn't need to check whether the process exists or not 
-                        // Kill will do only if it needs and if not it will throw exception. 
+                        // Kill will do only if it needs and if not it will throw exception, which
+                        // is logged before the next process is killed.
                         foreach (Process process in runningProcess)
                         {
-                            process.Kill();
+                            using (process)
+                            {
+                                try
+                                {
+                                    process.Kill();
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logger.Write($"Error when killing process {filePath}");
+                                    Logger.Write(ex.ToString());
+                                }
+                            }
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    // Any failure, including one from Kill, is logged and swallowed so a press
-                    // never throws out of the handler.
+                    // Any other failure is logged and swallowed so a press never throws out of
+                    // the handler.
                     Logger.Write($"Error when killing process {filePath}");
                     Logger.Write(ex.ToString());
                 }

@@ -26,7 +26,7 @@ namespace PritaNoService.ButtonConfigurations
             // without error.
             if (filePath != null && File.Exists(filePath))
             {
-                Process.Start(filePath);
+                Process.Start(filePath)?.Dispose();
             }
         }
         public override void HandleButtonUp(string deviceId)

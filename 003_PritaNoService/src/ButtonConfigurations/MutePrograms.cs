@@ -37,7 +37,7 @@ namespace PritaNoService.ButtonConfigurations
 
             // Each matching session flips from the state captured above, so a session matched by
             // two entries ends muted once rather than flipping back.
-            foreach (ProgramEntry program in programs)
+            foreach (ProgramEntry program in programs ?? new ProgramEntry[0])
             {
                 int counter = 0;
 
@@ -45,7 +45,8 @@ namespace PritaNoService.ButtonConfigurations
                 {
                     // Counter stays aligned with values only while AudioSessions returns the same
                     // sessions in the same order as the first pass.
-                    if (device.FilePath.Contains(program.installLocation) || device.Name.Equals(program.displayName))
+                    // An entry without an install location is matched by its display name alone.
+                    if ((!string.IsNullOrEmpty(program.installLocation) && device.FilePath.Contains(program.installLocation)) || device.Name.Equals(program.displayName))
                     {
                         device.IsMuted = !values[counter];
                     }

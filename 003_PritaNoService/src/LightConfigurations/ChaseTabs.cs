@@ -121,9 +121,9 @@ namespace PritaNoService.LightConfigurations
                 {
                     var path = session.FilePath;
                     var name = session.Name;
-                    // A session matches on install path or on exact display name; an empty
-                    // installLocation would match every session.
-                    if (path.Contains(currentProgram.installLocation) || name.Equals(currentProgram.displayName))
+                    // A session matches on install path or on exact display name; an entry
+                    // without an installLocation is matched by its display name alone.
+                    if ((!string.IsNullOrEmpty(currentProgram.installLocation) && path.Contains(currentProgram.installLocation)) || name.Equals(currentProgram.displayName))
                     {
 
                         if (session.IsMuted)
@@ -149,7 +149,7 @@ namespace PritaNoService.LightConfigurations
             {
                 var path = session.FilePath;
                 var name = session.Name;
-                if (path.Contains(program.installLocation) || name.Equals(program.displayName))
+                if ((!string.IsNullOrEmpty(program.installLocation) && path.Contains(program.installLocation)) || name.Equals(program.displayName))
                 {
                     return true;
                 }
@@ -158,11 +158,11 @@ namespace PritaNoService.LightConfigurations
         }
 
         /// <summary>
-        /// Returns null when programs is empty; a null programs array is not checked here.
+        /// Returns null when programs is empty or null.
         /// </summary>
         private Util.ProgramEntry FindFirstRunningProgram()
         {
-            foreach (Util.ProgramEntry program in programs)
+            foreach (Util.ProgramEntry program in programs ?? new Util.ProgramEntry[0])
             {
                 if (ProgramRunning(program))
                 {

@@ -42,10 +42,11 @@ namespace PritaNoService.LightConfigurations
         public override PritaNo.Color[] ComputeLightColor(float knobValue, int groupIndex)
         {
             var bar = new PritaNo.Color[3];
-            // Each light steps up from the behind hue to the front hue, 3 degrees ahead, one light
-            // per call, so a full hue turn takes 1080 calls.
-            var behindColor = getColorForHue(timer);
-            var frontColor = getColorForHue(timer + 3);
+            // The hue moves one degree every three calls; each light steps up from the behind hue
+            // to the front hue, one degree ahead, one light per call, so a full hue turn takes
+            // 1080 calls.
+            var behindColor = getColorForHue(timer / 3);
+            var frontColor = getColorForHue((timer + 3) / 3);
             if ((timer % 3) == 0)
             {
                 bar[0] = behindColor;

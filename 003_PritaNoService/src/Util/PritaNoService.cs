@@ -422,41 +422,60 @@ namespace PritaNoService.Util
 
         public void RegisterListener(string actionName, Action<MessageBody> handler)
         {
-            if (!listeners.ContainsKey(actionName))
+            lock (listeners)
             {
-                listeners.Add(actionName, new List<Action<MessageBody>>());
+                if (!listeners.ContainsKey(actionName))
+                {
+                    listeners.Add(actionName, new List<Action<MessageBody>>());
+                }
+                listeners[actionName].Add(handler);
             }
-            listeners[actionName].Add(handler);
         }
 
+        /// <summary>
+        /// Reads until stdin ends. A line that fails, as a message or in its handler, is logged
+        /// and the next line is read.
+        /// </summary>
         private void ListenForMessages()
         {
-            while (true)
+            string line;
+            while ((line = Console.ReadLine()) != null)
             {
-                // One input line is exactly one message, so the sender must not put raw newlines
-                // inside the JSON.
-                MessageBase deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<MessageBase>(Console.ReadLine());
-                // A message with no requestId is a one-way event; one with an id is a request to
-                // be answered.
-                if (deserialized.requestId == null)
+                try
                 {
-                    CallListeners(deserialized);
-                } else
+                    // One input line is exactly one message, so the sender must not put raw
+                    // newlines inside the JSON.
+                    MessageBase deserialized = Newtonsoft.Json.JsonConvert.DeserializeObject<MessageBase>(line);
+                    // A message with no requestId is a one-way event; one with an id is a request
+                    // to be answered.
+                    if (deserialized.requestId == null)
+                    {
+                        CallListeners(deserialized);
+                    } else
+                    {
+                        CallEndpoint(deserialized);
+                    }
+                }
+                catch (Exception e)
                 {
-                    CallEndpoint(deserialized);
+                    Logger.Write("UI message failed: " + e);
                 }
             }
         }
 
         private void CallListeners(MessageBase message)
         {
-            if (!listeners.ContainsKey(message.type))
+            List<Action<MessageBody>> typedListeners;
+            lock (listeners)
             {
-                return;
+                if (!listeners.ContainsKey(message.type))
+                {
+                    return;
+                }
+                // Listeners run on the reader thread in order of registration, so a slow listener
+                // holds up all later input. They run on a copy of the list, which they may change.
+                typedListeners = listeners[message.type].ToList();
             }
-            // Listeners run on the reader thread in order of registration, so a slow listener
-            // holds up all later input.
-            List<Action<MessageBody>> typedListeners = listeners[message.type];
             foreach(Action<MessageBody> listener in typedListeners)
             {
                 listener(message.body);
@@ -465,26 +484,33 @@ namespace PritaNoService.Util
 
         private void CallEndpoint(MessageBase message)
         {
-            if (!endpoints.ContainsKey(message.type))
+            Func<MessageBody, MessageBody> endpoint;
+            lock (endpoints)
             {
-                return;
+                if (!endpoints.TryGetValue(message.type, out endpoint))
+                {
+                    return;
+                }
             }
             // The reply reuses the request's type and requestId so the UI can match it to the
             // pending call; a request with no endpoint gets no reply at all.
-            MessageBody response = endpoints[message.type](message.body);
+            MessageBody response = endpoint(message.body);
             WriteMessage(new MessageBase(message.type, message.requestId, response));
         }
 
         public void RemoveListener(string actionName, Action<MessageBody> handler)
         {
-            if (!listeners.ContainsKey(actionName))
+            lock (listeners)
             {
-                return;
-            }
-            var typedListeners = listeners[actionName];
-            if (typedListeners.Contains(handler))
-            {
-                typedListeners.Remove(handler);
+                if (!listeners.ContainsKey(actionName))
+                {
+                    return;
+                }
+                var typedListeners = listeners[actionName];
+                if (typedListeners.Contains(handler))
+                {
+                    typedListeners.Remove(handler);
+                }
             }
         }
 
@@ -492,12 +518,18 @@ namespace PritaNoService.Util
         {
             // Dictionary.Add throws if an endpoint is already registered under the name, so each
             // action has at most one endpoint.
-            endpoints.Add(actionName, handler);
+            lock (endpoints)
+            {
+                endpoints.Add(actionName, handler);
+            }
         }
 
         public void RemoveEndpoint(string actionName)
         {
-            endpoints.Remove(actionName);
+            lock (endpoints)
+            {
+                endpoints.Remove(actionName);
+            }
         }
     }
 }

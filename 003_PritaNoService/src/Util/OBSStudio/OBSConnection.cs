@@ -29,8 +29,8 @@ namespace PritaNoService.Util.OBSStudio
         private string url;
         private string password;
         /// <summary>
-        /// Pending requests keyed by message-id. Entries are added on every send and never removed
-        /// here, so this grows with each request for the life of the connection.
+        /// Pending requests keyed by message-id, locked on itself. An entry is removed when its
+        /// reply arrives, and every entry is cancelled when the connection drops.
         /// </summary>
         private Dictionary<string, TaskCompletionSource<JObject>> requests = new Dictionary<string, TaskCompletionSource<JObject>>();
         public List<PritaNoService.Util.OBSStudio.OBSSource> sources { get; private set; }
@@ -55,9 +55,19 @@ namespace PritaNoService.Util.OBSStudio
             Socket.ReconnectTimeout = reconnectInterval;
 
             // On disconnect the cached lists are emptied and both events raised, so listeners show
-            // empty lists rather than stale names.
+            // empty lists rather than stale names, and the callers still awaiting a reply are
+            // cancelled.
             Socket.DisconnectionHappened.Subscribe(info =>
             {
+                lock (requests)
+                {
+                    foreach (var pending in requests.Values)
+                    {
+                        pending.TrySetCanceled();
+                    }
+                    requests.Clear();
+                }
+
                 sources.Clear();
                 SourcesChanged?.Invoke(this, EventArgs.Empty);
 
@@ -85,6 +95,21 @@ namespace PritaNoService.Util.OBSStudio
         {
             Socket?.Stop(System.Net.WebSockets.WebSocketCloseStatus.NormalClosure, "Stopping integration");
             Socket?.Dispose();
+        }
+
+        /// <summary>
+        /// Points the connection at another address and password. A live connection reconnects
+        /// with them at once; otherwise the client's next retry takes them.
+        /// </summary>
+        public void Reconnect(string url, string password)
+        {
+            this.url = url;
+            this.password = password;
+            Socket.Url = new Uri(url);
+            if (IsConnected)
+            {
+                Socket.Reconnect();
+            }
         }
 
         /// <summary>
@@ -161,10 +186,15 @@ namespace PritaNoService.Util.OBSStudio
             {
                 var requestId = (string)json["message-id"];
                 // Replies whose id is not in the table are dropped.
-                if (requests.ContainsKey(requestId))
+                TaskCompletionSource<JObject> completion;
+                lock (requests)
                 {
-                    requests[requestId].SetResult(json);
+                    if (requests.TryGetValue(requestId, out completion))
+                    {
+                        requests.Remove(requestId);
+                    }
                 }
+                completion?.SetResult(json);
             } else
             {
                 HandleEvent(json);
@@ -187,7 +217,10 @@ namespace PritaNoService.Util.OBSStudio
             json.Add("message-id", messageId);
             var completion = new TaskCompletionSource<JObject>();
             // Registered before sending so that a fast reply still finds its entry.
-            requests.Add(messageId, completion);
+            lock (requests)
+            {
+                requests.Add(messageId, completion);
+            }
             // If Socket is null nothing is sent, and the returned task never completes.
             Socket?.Send(json.ToString());
             return await completion.Task;
@@ -205,15 +238,16 @@ namespace PritaNoService.Util.OBSStudio
                 var source = await GetSource(sourceName);
                 newSources.Add(source);
             }
-            // The list is swapped whole, so readers never see a half-built one. No change event is
-            // raised here.
+            // The list is swapped whole, so readers never see a half-built one.
             sources = newSources;
+            SourcesChanged?.Invoke(this, EventArgs.Empty);
         }
         private async Task PopulateScenes()
         {
             var response = await Send("GetSceneList");
             var sceneNames = response["scenes"].Select(s => (string)s["name"]);
             scenes = sceneNames.ToList();
+            ScenesChanged?.Invoke(this, EventArgs.Empty);
         }
 
         private async Task<OBSSource> GetSource(string sourceName)
@@ -285,13 +319,13 @@ namespace PritaNoService.Util.OBSStudio
                         }
                         else
                         {
-                            // The fetch is async, so SourcesChanged fires before the new source is
-                            // added. Listeners reading the list at once will not see it.
+                            // The fetch is async, so SourcesChanged fires once the new source is
+                            // added, on the thread that received its reply.
                             GetSource(sourceName).ContinueWith(s =>
                             {
                                 sources.Add(s.Result);
-                            });
-                            SourcesChanged?.Invoke(this, EventArgs.Empty);
+                                SourcesChanged?.Invoke(this, EventArgs.Empty);
+                            }, TaskContinuationOptions.ExecuteSynchronously);
                         }
                         break;
                     }

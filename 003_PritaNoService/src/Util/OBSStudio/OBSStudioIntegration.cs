@@ -37,8 +37,7 @@ namespace PritaNoService.Util.OBSStudio
             this.communicator = communicator;
             this.port = port;
             this.password = password;
-            // The port and password are fixed into the connection here. SetPort and SetPassword
-            // below only store new values.
+            // SetPort and SetPassword below reconnect with the new values.
             obsConnection = new OBSConnection("ws://127.0.0.1:" + port, password, TimeSpan.FromSeconds(5));
             obsConnection.ScenesChanged += (s, e) =>
             {
@@ -88,6 +87,7 @@ namespace PritaNoService.Util.OBSStudio
             if (!this.port.Equals(port))
             {
                 this.port = port;
+                obsConnection.Reconnect("ws://127.0.0.1:" + port, password);
             }
         }
 
@@ -96,6 +96,7 @@ namespace PritaNoService.Util.OBSStudio
             if (!this.password.Equals(password))
             {
                 this.password = password;
+                obsConnection.Reconnect("ws://127.0.0.1:" + port, password);
             }
         }
 

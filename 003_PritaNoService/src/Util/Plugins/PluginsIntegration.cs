@@ -161,6 +161,7 @@ namespace PritaNoService.Util.Plugins
 			var splits = pluginPath.Split('\\');
 			string name = splits[splits.Length - 1];
 			string copyPath = pluginsFolder + "\\" + name;
+			Directory.CreateDirectory(pluginsFolder);
 			File.Copy(pluginPath, copyPath);
 			LoadDLL(copyPath);
 		}
@@ -174,6 +175,7 @@ namespace PritaNoService.Util.Plugins
 					File.Delete(pluginFilePaths[p]);
 					pluginFilePaths.Remove(p);
 				}
+				pluginTypes.Remove(p);
 			}
 
 			Plugins.RemoveAll((p) => p.Name.Equals(name));

@@ -9,6 +9,8 @@ namespace PritaNoService.Util.Profiles
 {
 	public class ProfileManager : IProfileManager
 	{
+		// Locked where instances are added, removed or run: the light timer, the boxes' threads and
+		// the UI's thread all reach them.
 		private Dictionary<string, IProfileInstance> profileInstances = new Dictionary<string, IProfileInstance>();
 		private UICommunicator communicator;
 
@@ -109,25 +111,28 @@ namespace PritaNoService.Util.Profiles
 
 		private void ReinitializeProfileInstances()
 		{
-			var deviceIds = profileInstances.Keys.ToArray<string>();
-
-			for (int i = 0; i < deviceIds.Length; i++)
+			lock (profileInstances)
 			{
-				string deviceId = deviceIds[i];
-				string newProfileName = this.HardwareConfigs.FirstOrDefault(c => c.deviceId.Equals(deviceId)).profileName;
-				HardwareProfile newProfile = this.profiles.FirstOrDefault(p => p.profileName.Equals(newProfileName));
+				var deviceIds = profileInstances.Keys.ToArray<string>();
 
-				if (newProfile is null)
+				for (int i = 0; i < deviceIds.Length; i++)
 				{
-					continue;
+					string deviceId = deviceIds[i];
+					string newProfileName = this.HardwareConfigs.FirstOrDefault(c => c.deviceId.Equals(deviceId))?.profileName;
+					HardwareProfile newProfile = this.profiles.FirstOrDefault(p => p.profileName.Equals(newProfileName));
+
+					if (newProfile is null)
+					{
+						continue;
+					}
+
+					profileInstances[deviceId].Dispose();
+					IProfileInstance instance = profileInstanceFactory.GetProfileInstance(newProfile);
+					instance.ProfileChanged += OnProfileUpdate;
+					profileInstances[deviceId] = instance;
+
+					UpdateKnobsAndLights(deviceId);
 				}
-
-				profileInstances[deviceId].Dispose();
-				IProfileInstance instance = profileInstanceFactory.GetProfileInstance(newProfile);
-				instance.ProfileChanged += OnProfileUpdate;
-				profileInstances[deviceId] = instance;
-
-				UpdateKnobsAndLights(deviceId);
 			}
 		}
 
@@ -141,12 +146,15 @@ namespace PritaNoService.Util.Profiles
 			HardwareConfiguration hardwareConfig = HardwareConfigs.First(c => c.deviceId.Equals(deviceId));
 			HardwareProfile hardwareProfile = this.profiles.FirstOrDefault(p => p.profileName.Equals(hardwareConfig.profileName));
 
-			if (hardwareProfile is not null && !profileInstances.ContainsKey(deviceId))
+			lock (profileInstances)
 			{
-				IProfileInstance instance = profileInstanceFactory.GetProfileInstance(hardwareProfile);
-				instance.ProfileChanged += OnProfileUpdate;
-				profileInstances.Add(deviceId, instance);
-				UpdateKnobsAndLights(deviceId);
+				if (hardwareProfile is not null && !profileInstances.ContainsKey(deviceId))
+				{
+					IProfileInstance instance = profileInstanceFactory.GetProfileInstance(hardwareProfile);
+					instance.ProfileChanged += OnProfileUpdate;
+					profileInstances.Add(deviceId, instance);
+					UpdateKnobsAndLights(deviceId);
+				}
 			}
 
 			SendDevicesProfiles();
@@ -171,34 +179,46 @@ namespace PritaNoService.Util.Profiles
 
 		private void DeviceDisconnected(object sender, string deviceId)
 		{
-			if (profileInstances.ContainsKey(deviceId))
+			lock (profileInstances)
 			{
-				profileInstances[deviceId].Dispose();
-				profileInstances.Remove(deviceId);
+				if (profileInstances.ContainsKey(deviceId))
+				{
+					profileInstances[deviceId].Dispose();
+					profileInstances.Remove(deviceId);
+				}
 			}
 		}
 
 		private void ButtonDown(object sender, ButtonPressedArgs args)
 		{
-			if (this.profileInstances.ContainsKey(args.DeviceId))
+			lock (profileInstances)
 			{
-				this.profileInstances[args.DeviceId].HandleButtonDown(args.ButtonIndex, args.DeviceId);
+				if (this.profileInstances.ContainsKey(args.DeviceId))
+				{
+					this.profileInstances[args.DeviceId].HandleButtonDown(args.ButtonIndex, args.DeviceId);
+				}
 			}
 		}
 
 		private void ButtonUp(object sender, ButtonPressedArgs args)
 		{
-			if (this.profileInstances.ContainsKey(args.DeviceId))
+			lock (profileInstances)
 			{
-				this.profileInstances[args.DeviceId].HandleButtonUp(args.ButtonIndex, args.DeviceId);
+				if (this.profileInstances.ContainsKey(args.DeviceId))
+				{
+					this.profileInstances[args.DeviceId].HandleButtonUp(args.ButtonIndex, args.DeviceId);
+				}
 			}
 		}
 
 		private void KnobTurned(object sender, KnobTurnedArgs args)
 		{
-			if (this.profileInstances.ContainsKey(args.DeviceId))
+			lock (profileInstances)
 			{
-				this.profileInstances[args.DeviceId].HandleKnobAdjustment(args.KnobIndex, args.KnobValue);
+				if (this.profileInstances.ContainsKey(args.DeviceId))
+				{
+					this.profileInstances[args.DeviceId].HandleKnobAdjustment(args.KnobIndex, args.KnobValue);
+				}
 			}
 		}
 
@@ -212,23 +232,26 @@ namespace PritaNoService.Util.Profiles
 
 		private void SetLightColors(string deviceId)
 		{
-			if (!this.profileInstances.ContainsKey(deviceId))
+			lock (profileInstances)
 			{
-				return;
-			}
+				if (!this.profileInstances.ContainsKey(deviceId))
+				{
+					return;
+				}
 
-			Color[,] lightValues = new Color[5, 3];
-			for (int strip = 0; strip < 5; strip++)
-			{
-				Color[] stripLightValues = this.profileInstances[deviceId].ComputeLightColors(strip, this.connectionManager.GetKnobValue(deviceId, strip));
-				lightValues[strip, 0] = stripLightValues[0];
-				lightValues[strip, 1] = stripLightValues[1];
-				lightValues[strip, 2] = stripLightValues[2];
-			}
+				Color[,] lightValues = new Color[5, 3];
+				for (int strip = 0; strip < 5; strip++)
+				{
+					Color[] stripLightValues = this.profileInstances[deviceId].ComputeLightColors(strip, this.connectionManager.GetKnobValue(deviceId, strip));
+					lightValues[strip, 0] = stripLightValues[0];
+					lightValues[strip, 1] = stripLightValues[1];
+					lightValues[strip, 2] = stripLightValues[2];
+				}
 
-			if (this.connectionManager.IsDeviceConnected(deviceId))
-			{
-				this.connectionManager.SetLightColors(deviceId, lightValues);
+				if (this.connectionManager.IsDeviceConnected(deviceId))
+				{
+					this.connectionManager.SetLightColors(deviceId, lightValues);
+				}
 			}
 		}
 

@@ -241,10 +241,12 @@ namespace PritaNoService.Util.Razer
             // fails, and the colors stay black.
             _dllHandle = LoadLibrary(GetDLLName());
 
-            // Init and event registration run only after both checks pass.
+            // Init and event registration run only after both checks pass. A library that fails
+            // them is freed without calling any of its exports.
             if (!ValidateDLL())
             {
-                UnloadDll();
+                FreeLibrary(_dllHandle);
+                _dllHandle = IntPtr.Zero;
                 return;
             }
 
@@ -276,6 +278,7 @@ namespace PritaNoService.Util.Razer
             uInit();
 
             FreeLibrary(_dllHandle);
+            _dllHandle = IntPtr.Zero;
         }
 
         private bool ValidateDLL()

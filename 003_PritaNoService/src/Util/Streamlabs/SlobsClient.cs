@@ -20,6 +20,7 @@ namespace PritaNoService.Util.Streamlabs
         private StreamReader subscriptionReader;
         private StreamWriter subscriptionWriter;
         private bool connected;
+        private bool disposed;
         private int connectTimeoutMS = 200;
         private long lastCollectionCallTime = 0;
         public List<SceneCollection> sceneCollections = new List<SceneCollection>();
@@ -31,7 +32,8 @@ namespace PritaNoService.Util.Streamlabs
 
         public void Dispose()
         {
-            subscriptionPipe.Dispose();
+            disposed = true;
+            subscriptionPipe?.Dispose();
         }
 
         public void AddCollectionsCallback(Action callback)
@@ -146,11 +148,15 @@ namespace PritaNoService.Util.Streamlabs
         }
 
         /// <summary>
-        /// Retries without end: each failed 200 ms connect schedules another attempt on the thread
-        /// pool.
+        /// Retries until disposed: each failed 200 ms connect frees its pipe and schedules another
+        /// attempt on the thread pool.
         /// </summary>
         private void TryConnect()
         {
+            if (disposed)
+            {
+                return;
+            }
             try {
                 subscriptionPipe = new NamedPipeClientStream(pipeName);
                 subscriptionReader = new StreamReader(subscriptionPipe);
@@ -164,6 +170,7 @@ namespace PritaNoService.Util.Streamlabs
             catch
             {
                 connected = false;
+                subscriptionPipe?.Dispose();
                 Task.Run(TryConnect);
             }
         }

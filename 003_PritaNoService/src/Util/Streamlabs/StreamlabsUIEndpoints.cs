@@ -17,9 +17,12 @@ namespace PritaNoService.Util.Streamlabs
             this.communicator = communicator;
             this.integration = integration;
 
-            this.communicator.RegisterListener("get-streamlabs-scene-collections", (body) => {
-                SendSceneCollections();
-            });
+            this.communicator.RegisterListener("get-streamlabs-scene-collections", SceneCollectionsListener);
+        }
+
+        private void SceneCollectionsListener(MessageBody body)
+        {
+            SendSceneCollections();
         }
 
         public void SendSceneCollections()
@@ -31,6 +34,7 @@ namespace PritaNoService.Util.Streamlabs
 
         public void Dispose()
         {
+            communicator.RemoveListener("get-streamlabs-scene-collections", SceneCollectionsListener);
         }
     }
 }

@@ -31,10 +31,12 @@ namespace PritaNoService.Util.VoiceMeeter
 		}
 		public void Dispose()
 		{
+			// The timer exists only after a successful Login, which is ended here.
 			if (tmrCheckDirty != null)
 			{
 				tmrCheckDirty.Stop();
 				tmrCheckDirty.Dispose();
+				VoiceMeeterRemote.Logout();
 			}
 			uiEndpoints.Dispose();
 		}

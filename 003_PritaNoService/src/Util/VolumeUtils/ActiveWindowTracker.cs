@@ -12,14 +12,14 @@ namespace PritaNoService.Util.VolumeUtils
         public nint activeWindowHandle {
             get
             {
-                // Both properties share lastAccessTime, and every read moves it forward, so
-                // repeated reads less than 500 ms apart keep returning the cached values.
+                // Each property keeps the time of its own last refresh, so a cached value is at
+                // most 500 ms old however often it is read.
                 long curTime = (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond);
-                if (curTime > lastAccessTime + DEBOUNCE_TIME_MS)
+                if (curTime > lastHandleTime + DEBOUNCE_TIME_MS)
                 {
                     _activeWindowHandle = GetForegroundWindow();
+                    lastHandleTime = curTime;
                 }
-                lastAccessTime = curTime;
                 return _activeWindowHandle;
             }
         }
@@ -32,13 +32,14 @@ namespace PritaNoService.Util.VolumeUtils
                 if (curTime > lastAccessTime + DEBOUNCE_TIME_MS)
                 {
                     _processIds = GetPossibleProcessIds();
+                    lastAccessTime = curTime;
                 }
-                lastAccessTime = curTime;
                 return _processIds;
             }
         }
 
         long lastAccessTime = 0;
+        long lastHandleTime = 0;
         const int DEBOUNCE_TIME_MS = 500;
 
         [DllImport("user32.dll", SetLastError = true)]

@@ -78,6 +78,10 @@ namespace PritaNoService.Util.VolumeUtils
             {
                 this.endpointVolume.Dispose();
             }
+            if (!this.sessionManager.IsDisposed)
+            {
+                this.sessionManager.Dispose();
+            }
         }
 
         public void UpdateInformation()
@@ -153,7 +157,7 @@ namespace PritaNoService.Util.VolumeUtils
                 catch (Exception f)
                 {
                     PritaNo.Logger.Write("Caught exception changing device setting after retry. Disconnecting.");
-                    PritaNo.Logger.Write(e.ToString());
+                    PritaNo.Logger.Write(f.ToString());
                     DeviceDisconnect?.Invoke(this, this);
                     return;
                 }
@@ -178,7 +182,7 @@ namespace PritaNoService.Util.VolumeUtils
                 catch (Exception f)
                 {
                     PritaNo.Logger.Write("Caught exception changing device setting after retry. Disconnecting.");
-                    PritaNo.Logger.Write(e.ToString());
+                    PritaNo.Logger.Write(f.ToString());
                     DeviceDisconnect?.Invoke(this, this);
                     return false;
                 }
@@ -203,7 +207,7 @@ namespace PritaNoService.Util.VolumeUtils
                 catch (Exception f)
                 {
                     PritaNo.Logger.Write("Caught exception changing device setting after retry. Disconnecting.");
-                    PritaNo.Logger.Write(e.ToString());
+                    PritaNo.Logger.Write(f.ToString());
                     DeviceDisconnect?.Invoke(this, this);
                     // Reads that fail twice return 0, and bool reads return false, so callers
                     // cannot tell a failure from a real zero volume or an unmuted state.
@@ -277,8 +281,15 @@ namespace PritaNoService.Util.VolumeUtils
             {
                 audioSessionManager2.RegisterSessionNotificationNative(audioSessionNotification);
             });
-            // The session list is read once right after registration; the result is not used here.
-            var sessionEnumerator = audioSessionManager2.GetSessionEnumerator().ToArray();
+            // The session list is read once right after registration; the result is not used here,
+            // so the list and its sessions are released again.
+            using (var sessionEnumerator = audioSessionManager2.GetSessionEnumerator())
+            {
+                foreach (var session in sessionEnumerator.ToArray())
+                {
+                    session.Dispose();
+                }
+            }
         }
 
         private void RunInMTAThread(Action action)

@@ -46,8 +46,8 @@ namespace PritaNoService.Util.VolumeUtils
         private SimpleAudioVolume simpleVolume;
 
         /// <summary>
-        /// Returns null when the session has no process, after events are already subscribed on
-        /// sessionControl; callers must handle null.
+        /// Returns null when the session has no process, after releasing what was set up for it;
+        /// callers must handle null.
         /// </summary>
         public static IAudioSession BuildSession(AudioSessionControl sessionControl)
         {
@@ -68,6 +68,7 @@ namespace PritaNoService.Util.VolumeUtils
                 {
                     if(process == null)
                     {
+                        session.Dispose();
                         return null;
                     }
                     
@@ -88,11 +89,16 @@ namespace PritaNoService.Util.VolumeUtils
         }
 
         /// <summary>
-        /// Intentionally does nothing: the native session and volume objects are not released here.
+        /// Stops listening to the session and releases its volume interface.
         /// </summary>
         public void Dispose()
         {
-            return;
+            sessionControl.GroupingParamChanged -= GroupingParamChanged;
+            sessionControl.StateChanged -= StateChanged;
+            sessionControl.SessionDisconnected -= SessionDisconnected;
+            sessionControl.DisplayNameChanged -= DisplayNameChanged;
+            sessionControl.SimpleVolumeChanged -= SimpleVolumeChanged;
+            simpleVolume.Dispose();
         }
 
         private void InitializeSimpleVolume(AudioSessionControl sessionControl)
@@ -140,8 +146,8 @@ namespace PritaNoService.Util.VolumeUtils
 
         /// <summary>
         /// On the first failure the volume handle is re-acquired and the action retried once; if
-        /// that also fails, the session is reported ended rather than rethrowing. The initial
-        /// exception is the one logged both times.
+        /// that also fails, the session is reported ended rather than rethrowing. Each failure
+        /// logs its own exception.
         /// </summary>
         private void WithRetry(Action action)
         {
@@ -156,10 +162,10 @@ namespace PritaNoService.Util.VolumeUtils
                     PritaNo.Logger.Write(initialException.ToString());
                     RefreshSimpleVolume();
                     action.Invoke();
-                } catch (Exception)
+                } catch (Exception retryException)
                 {
                     PritaNo.Logger.Write("Caught exception during session retry. Ending session.");
-                    PritaNo.Logger.Write(initialException.ToString());
+                    PritaNo.Logger.Write(retryException.ToString());
                     SessionEnded?.Invoke(this, this);
                 }
             }
@@ -225,11 +231,19 @@ namespace PritaNoService.Util.VolumeUtils
             // and overwrites it with the length written.
             int capacity = 2000;
             StringBuilder stringBuilder = new StringBuilder(capacity);
-            if (!QueryFullProcessImageName(OpenProcess(ProcessAccessFlags.QueryLimitedInformation, false, p.Id), 0, stringBuilder, ref capacity))
+            IntPtr processHandle = OpenProcess(ProcessAccessFlags.QueryLimitedInformation, false, p.Id);
+            try
             {
-                return string.Empty;
+                if (!QueryFullProcessImageName(processHandle, 0, stringBuilder, ref capacity))
+                {
+                    return string.Empty;
+                }
+                return stringBuilder.ToString();
             }
-            return stringBuilder.ToString();
+            finally
+            {
+                CloseHandle(processHandle);
+            }
         }
 
         /// <summary>
@@ -302,5 +316,7 @@ namespace PritaNoService.Util.VolumeUtils
         private static extern bool QueryFullProcessImageName([In] IntPtr hProcess, [In] int dwFlags, [Out] StringBuilder lpExeName, ref int lpdwSize);
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern IntPtr OpenProcess(ProcessAccessFlags processAccess, bool bInheritHandle, int processId);
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr hObject);
     }
 }

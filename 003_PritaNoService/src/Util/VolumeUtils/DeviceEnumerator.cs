@@ -60,9 +60,11 @@ namespace PritaNoService.Util.VolumeUtils
 					PritaNo.Logger.Write("Error initializing audio device");
 					PritaNo.Logger.Write("Name: " + device.FriendlyName);
 					PritaNo.Logger.Write("ID: " + device.DeviceID);
+					device.Dispose();
 				}
 
 			}
+			collection.Dispose();
 			return devices;
 		}
 
