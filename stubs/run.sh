@@ -57,7 +57,7 @@ pids+=($!)
 exec 3> box.in
 MONO_IOMAP=all XDG_CONFIG_HOME="$run/config" PRITANO_DEVICES="$run/devices" PRITANO_AUDIO="$run/audio.json" \
   PRITANO_FOREGROUND_PID="$player" LD_PRELOAD="$stubs/native/libptyserial.so" LD_LIBRARY_PATH="$stubs/native" MONO_CONFIG="$stubs/native/mono.config" \
-  mono "$stubs/../003_PritaNoService/bin/Debug/net48/PritaNoService.exe" < service.in &
+  mono "$stubs/../PritaNoService/bin/Debug/net48/PritaNoService.exe" < service.in &
 pids+=($!)
 exec 4> service.in
 
