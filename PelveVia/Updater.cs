@@ -223,11 +223,11 @@ namespace PelveVia
             // Copy each file into the new directory.
             foreach (FileInfo fi in source.GetFiles())
             {
-                string newValue = Path.Combine(target.FullName, fi.Name);
+                string targetFilePath = Path.Combine(target.FullName, fi.Name);
 
                 try
                 {
-                    fi.CopyTo(newValue, true);
+                    fi.CopyTo(targetFilePath, true);
                 }
                 catch
                 {
@@ -235,9 +235,9 @@ namespace PelveVia
                     {
                         // An OLD copy left by an earlier update is removed first, or the move
                         // fails.
-                        File.Delete(newValue + "OLD");
-                        File.Move(newValue, newValue + "OLD");
-                        fi.CopyTo(newValue, true);
+                        File.Delete(targetFilePath + "OLD");
+                        File.Move(targetFilePath, targetFilePath + "OLD");
+                        fi.CopyTo(targetFilePath, true);
                     }
                     catch
                     {
