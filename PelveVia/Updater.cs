@@ -258,10 +258,8 @@ namespace PelveVia
         {
             var request = (HttpWebRequest)WebRequest.Create(uri);
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-            var getResponseTask = request.GetResponseAsync();
-            var response = await getResponseTask;
-            using (var httpResponse = (HttpWebResponse)response)
-            using (var responseStream = httpResponse.GetResponseStream())
+            using (var response = await request.GetResponseAsync())
+            using (var responseStream = response.GetResponseStream())
             using (var stringReader = new StreamReader(responseStream))
             {
                 return await stringReader.ReadToEndAsync();
