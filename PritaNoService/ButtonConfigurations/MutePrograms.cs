@@ -30,9 +30,9 @@ namespace PritaNoService.ButtonConfigurations
 
             // Store each CURRENT state of muting. If user selects two or more programs, and mutes all the programs, 
             // the second program's state will try to toggle to the same state as the previous mute state
-            foreach (var device in integrations.AudioManager.AudioSessions)
+            foreach (var session in integrations.AudioManager.AudioSessions)
             {
-                values.Add(device.IsMuted);
+                values.Add(session.IsMuted);
             }
 
             // Each matching session flips from the state captured above, so a session matched by
@@ -41,14 +41,14 @@ namespace PritaNoService.ButtonConfigurations
             {
                 int counter = 0;
 
-                foreach (var device in integrations.AudioManager.AudioSessions)
+                foreach (var session in integrations.AudioManager.AudioSessions)
                 {
                     // Counter stays aligned with values only while AudioSessions returns the same
                     // sessions in the same order as the first pass.
                     // An entry without an install location is matched by its display name alone.
-                    if ((!string.IsNullOrEmpty(program.installLocation) && device.FilePath.Contains(program.installLocation)) || device.Name.Equals(program.displayName))
+                    if ((!string.IsNullOrEmpty(program.installLocation) && session.FilePath.Contains(program.installLocation)) || session.Name.Equals(program.displayName))
                     {
-                        device.IsMuted = !values[counter];
+                        session.IsMuted = !values[counter];
                     }
 
                     counter++;

@@ -42,8 +42,8 @@ namespace PritaNoService.LightConfigurations
             {
                 // With no child at this index, the control's own color at that index is shown
                 // solid on all three lights.
-                var mColor = this.colors[index];
-                return new[] { mColor, mColor, mColor };
+                var color = this.colors[index];
+                return new[] { color, color, color };
             }
         }
     }

@@ -15,9 +15,9 @@ namespace PritaNoService.LightConfigurations
         {
             // The value is the inverse of recording, so slot 0 means not recording. With no
             // integration or no status it stays null and also gives slot 0.
-            var isRecording = !integrations.Streamlabs?.GetStreamingStatus()?.RecordingStatus.Equals("recording");
+            var notRecording = !integrations.Streamlabs?.GetStreamingStatus()?.RecordingStatus.Equals("recording");
 
-            if (isRecording ?? true)
+            if (notRecording ?? true)
             {
                 return ComputeComposedColor(0, knobValue, groupIndex);
             }
@@ -70,9 +70,9 @@ namespace PritaNoService.LightConfigurations
 
             // The value is the inverse of live, so slot 0 means offline; a missing integration or
             // status also gives slot 0.
-            var isLive = !integrations.Streamlabs?.GetStreamingStatus()?.StreamingStatus.Equals("live");
+            var notLive = !integrations.Streamlabs?.GetStreamingStatus()?.StreamingStatus.Equals("live");
 
-            if (isLive ?? true)
+            if (notLive ?? true)
             {
                 return ComputeComposedColor(0, knobValue, groupIndex);
             }

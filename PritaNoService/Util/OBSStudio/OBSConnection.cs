@@ -138,7 +138,7 @@ namespace PritaNoService.Util.OBSStudio
         /// <summary>
         /// Volume is sent as a linear multiplier, because useDecibel is false.
         /// </summary>
-        public async Task SetSourceVoume(string sourceName, float volume)
+        public async Task SetSourceVolume(string sourceName, float volume)
         {
             var fields = new JObject {
                 { "source", sourceName },

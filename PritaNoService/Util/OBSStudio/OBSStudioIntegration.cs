@@ -110,7 +110,7 @@ namespace PritaNoService.Util.OBSStudio
                 {
                     // Squaring the knob value maps it to the linear multiplier, e.g. 0.5 becomes
                     // 0.25 and 1 stays 1.
-                    obsConnection.SetSourceVoume(source, (float)(volume * volume));
+                    obsConnection.SetSourceVolume(source, (float)(volume * volume));
                 }
             }
         }
@@ -119,10 +119,10 @@ namespace PritaNoService.Util.OBSStudio
         {
             if (obsConnection.IsConnected)
             {
-                OBSSource mSource = obsConnection.sources.Find(s => s.Name.Equals(source));
-                if (mSource != null)
+                OBSSource obsSource = obsConnection.sources.Find(s => s.Name.Equals(source));
+                if (obsSource != null)
                 {
-                    return mSource.IsMuted;
+                    return obsSource.IsMuted;
                 }
             }
 

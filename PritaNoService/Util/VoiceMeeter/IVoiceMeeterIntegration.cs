@@ -31,7 +31,7 @@ namespace PritaNoService.Util.VoiceMeeter
     bool IsStripMuted(int stripNum);
 
     void ToggleBusMute(int busNum);
-    bool IsBusMuted(int stripNum);
+    bool IsBusMuted(int busNum);
 
     /// <summary>
     /// Percent is mapped onto the range minGain to maxGain supplied by the caller.

@@ -80,9 +80,9 @@ namespace PritaNoService.Util.VoiceMeeter
 				}
 			}
 		}
-		public bool IsBusMuted(int stripNum)
+		public bool IsBusMuted(int busNum)
 		{
-			return busMutes[stripNum];
+			return busMutes[busNum];
 		}
 
 		public void SetStripGain(int stripNum, float percent, int minGain, int maxGain)

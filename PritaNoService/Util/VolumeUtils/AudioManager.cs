@@ -191,7 +191,7 @@ namespace PritaNoService.Util.VolumeUtils
 
             // Default IDs are read once before the loop; any of them may be null when no default
             // exists for that role, which the null checks below allow for.
-            var outputDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Capture, Role.Console);
+            var consoleDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Capture, Role.Console);
             var communicationsDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Capture, Role.Communications);
             var multimediaDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Capture, Role.Multimedia);
 
@@ -203,7 +203,7 @@ namespace PritaNoService.Util.VolumeUtils
 
                 _inputDevices.Add(d);
 
-                if (outputDefaultDeviceId != null && outputDefaultDeviceId.Equals(d.Id))
+                if (consoleDefaultDeviceId != null && consoleDefaultDeviceId.Equals(d.Id))
                 {
                     _defaultInputDevices.console = d;
                 }
@@ -232,7 +232,7 @@ namespace PritaNoService.Util.VolumeUtils
             // leave stale handles.
             ClearDeviceList(_outputDevices);
 
-            var outputDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Render, Role.Console);
+            var consoleDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Render, Role.Console);
             var communicationsDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Render, Role.Communications);
             var multimediaDefaultDeviceId = deviceEnumerator.GetDefaultDeviceId(DataFlow.Render, Role.Multimedia);
 
@@ -242,7 +242,7 @@ namespace PritaNoService.Util.VolumeUtils
 
                 _outputDevices.Add(d);
 
-                if(outputDefaultDeviceId != null && outputDefaultDeviceId.Equals(d.Id))
+                if(consoleDefaultDeviceId != null && consoleDefaultDeviceId.Equals(d.Id))
                 {
                     _defaultOutputDevices.console = d;
                 }

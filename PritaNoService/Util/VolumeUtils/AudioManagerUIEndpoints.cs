@@ -107,8 +107,8 @@ namespace PritaNoService.Util.VolumeUtils
             // Only send one sound for system sounds
             if(systemSounds.Count() > 0)
             {
-                var sessionGroup = systemSounds.ElementAt(0);
-                programs.Add(new ProgramEntry(sessionGroup.Name, ""));
+                var systemSound = systemSounds.ElementAt(0);
+                programs.Add(new ProgramEntry(systemSound.Name, ""));
             }
 
             communicator.WriteMessage(new MessageBase("audio-sessions", new ProgramList(programs)));
