@@ -246,7 +246,6 @@ namespace PritaNoService.LightConfigurations
 
         public override PritaNo.Color[] ComputeLightColor(float knobValue, int groupIndex)
         {
-            var color = new PritaNo.Color(0, 0, 0);
             PritaNo.Color[] bar = new PritaNo.Color[3];
             float percent = knobValue;
             // The knob range is cut into thirds at 33 and 66; each light fades from colors[1] to

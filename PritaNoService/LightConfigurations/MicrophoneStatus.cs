@@ -13,7 +13,6 @@ namespace PritaNoService.LightConfigurations
             // Follows the multimedia default input device; with no device the lights show the
             // unmuted slot 1.
             var mic = integrations.AudioManager.DefaultInputDevices.multimedia;
-            var colors = new PritaNo.Color[3];
             if (mic != null && mic.IsMuted)
             {
                 return ComputeComposedColor(0, knobValue, groupIndex);

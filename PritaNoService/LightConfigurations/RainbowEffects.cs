@@ -65,7 +65,7 @@ namespace PritaNoService.LightConfigurations
                 bar[1] = frontColor;
                 bar[2] = frontColor;
             }
-            timer = ((timer) + 1) % 1080;
+            timer = (timer + 1) % 1080;
             return bar;
         }
     }

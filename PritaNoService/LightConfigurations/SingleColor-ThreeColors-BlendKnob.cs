@@ -38,7 +38,6 @@ namespace PritaNoService.LightConfigurations
             var colors = new PritaNo.Color[3];
             colors[0] = this.colors[0];
             colors[1] = this.colors[1];
-            colors[2] = new PritaNo.Color(0, 0, 0);
             // A third colour is optional; if only two are configured the last light is off.
             colors[2] = (this.colors.Length > 2) ? this.colors[2] : new PritaNo.Color(0, 0, 0);
             return colors;

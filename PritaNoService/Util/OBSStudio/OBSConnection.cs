@@ -206,10 +206,6 @@ namespace PritaNoService.Util.OBSStudio
             var json = new JObject { { "request-type", requestType } };
             if (additionalFields != null)
             {
-                // These settings are built but never passed to Merge, so Merge runs with its
-                // defaults.
-                var settings = new JsonMergeSettings();
-                settings.MergeArrayHandling = MergeArrayHandling.Concat;
                 json.Merge(additionalFields);
             }
             // Added after the merge, so the GUID is the id that gets sent even if the extra fields

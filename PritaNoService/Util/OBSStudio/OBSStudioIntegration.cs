@@ -110,7 +110,7 @@ namespace PritaNoService.Util.OBSStudio
                 {
                     // Squaring the knob value maps it to the linear multiplier, e.g. 0.5 becomes
                     // 0.25 and 1 stays 1.
-                    obsConnection.SetSourceVolume(source, (float)(volume * volume));
+                    obsConnection.SetSourceVolume(source, volume * volume);
                 }
             }
         }

@@ -29,7 +29,6 @@ namespace PritaNoService.Util.Plugins
 
 			communicator.RegisterListener("add-plugin", (MessageBody body) =>
 			{
-				(body as AddPlugin).pluginPath.ToString();
 				AddPlugin((body as AddPlugin).pluginPath);
 				SendInstalledPlugins();
 			});

@@ -97,8 +97,7 @@ namespace PritaNoService.Util.VolumeUtils
 
 		public IEndpointVolume GetEndpointVolume(MMDevice device)
 		{
-			IEndpointVolume endpoint = new EndpointVolume(AudioEndpointVolume.FromDevice(device));
-			return endpoint;
+			return new EndpointVolume(AudioEndpointVolume.FromDevice(device));
 		}
 
 		public event EventHandler<IAudioDevice> DeviceAdded;
